@@ -243,7 +243,7 @@ namespace ImgReader
 
                     strLog.Append(DateTime.Now.ToString("yyyyMMddHHmmss") + ": Writing data to CSV\n");
 
-                    // The Results folder under the startup path must already exist; WriteAllText
+                    // The build creates the Results folder under the startup path; WriteAllText
                     // does not create it, and a missing folder ends in the catch block. Both CSVs
                     // are rewritten in full from the whole log on every run, unlike the database,
                     // which only gets newer rows.
@@ -284,7 +284,7 @@ namespace ImgReader
                     lblInfo.ForeColor = Color.Red;
                 }
                 // The log file name has second resolution, so two runs in the same second
-                // overwrite each other's log. The Logs folder must already exist.
+                // overwrite each other's log. The build creates the Logs folder.
                 File.WriteAllText(Application.StartupPath + "/Logs/" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_log.txt", strLog.ToString());
             }
             catch (Exception ex)
@@ -654,8 +654,8 @@ namespace ImgReader
 
                 }
 
-                // Remove throws when Tables[6] has no rows, because the builder then holds only
-                // the opening text. On an empty result the report fails and the message is shown.
+                // When Tables[6] has no rows the builder holds only the opening text, so Remove
+                // cuts the '[' and the page's script gets "var ticksAU = ];", which does not parse.
                 strHTMLChartBuilder.Append(ticksUnique.ToString().Remove(ticksUnique.Length - 1) + "];");
 
 
@@ -1036,9 +1036,9 @@ console.log(dataAU);
                 strHTMLBuilder.Append("</body>");
                 strHTMLBuilder.Append("</html>");
                 for (int i = 0; i < 100; i++) progressBar1.PerformStep();
-                // The path is relative to the current directory, not the startup path as used for
-                // the logs.
-                File.WriteAllText("Results/LogReport.html", strHTMLBuilder.ToString());
+                // Written beside the CSVs, under the startup path, where ../Scripts and ../Content
+                // resolve.
+                File.WriteAllText(Application.StartupPath + "/Results/LogReport.html", strHTMLBuilder.ToString());
                 File.WriteAllText(Application.StartupPath + "/Logs/" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_log.txt", strLog.ToString());
                 lblInfo.Visible = true;
                 lblInfo.Text = "Data generated Successful!";
@@ -1175,8 +1175,8 @@ console.log(dataAU);
                 strTicks.Append(strTicksAll + "],");
             }
 
-            // Throws on an empty table, because both builders then have nothing left to trim but
-            // the opening bracket.
+            // On an empty table both builders hold only the opening text, so Remove cuts the '['
+            // and the script gets "var data = ];".
             return strData.ToString().Remove(strData.Length - 1) + "];" + strTicks.ToString().Remove(strTicks.Length - 1) + "];";
 
         }
