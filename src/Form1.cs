@@ -85,11 +85,11 @@ namespace ImgReader
 
                     StringBuilder strInsertQuery = new StringBuilder();
                     StringBuilder strInsertQueryAudit = new StringBuilder();
-                    string filePath = File.ReadAllText(txtFileLocation.Text);
+                    string fileText = File.ReadAllText(txtFileLocation.Text);
                     DataSet ds = new DataSet();
 
-                    string lastTimesTamp = "";
-                    string lastTimesTampActivityLogRaw = "";
+                    string lastTimeStamp = "";
+                    string lastTimeStampLogin = "";
                     using (var conn = new NpgsqlConnection(connString))
                     {
                         strLog.Append(DateTime.Now.ToString("yyyyMMddHHmmss") + ": Connection Open with Command Timeout:" + conn.CommandTimeout.ToString() + "\n");
@@ -101,17 +101,17 @@ namespace ImgReader
                             "SELECT MAX(datetime) from imgreporting.\"AuditLogRawLogin\";", conn);
                         ds.Reset();
                         da.Fill(ds);
-                        lastTimesTamp = ds.Tables[0].Rows[0][0].ToString();
+                        lastTimeStamp = ds.Tables[0].Rows[0][0].ToString();
                         // MAX on an empty table gives DBNull, which turns into an empty string. An
                         // early date then makes every log entry count as new on the first run.
-                        if (lastTimesTamp.Length == 0)
+                        if (lastTimeStamp.Length == 0)
                         {
-                            lastTimesTamp = "1900-01-01 00:00:00";
+                            lastTimeStamp = "1900-01-01 00:00:00";
                         }
-                        lastTimesTampActivityLogRaw = ds.Tables[1].Rows[0][0].ToString();
-                        if (lastTimesTampActivityLogRaw.Length == 0)
+                        lastTimeStampLogin = ds.Tables[1].Rows[0][0].ToString();
+                        if (lastTimeStampLogin.Length == 0)
                         {
-                            lastTimesTampActivityLogRaw = "1900-01-01 00:00:00";
+                            lastTimeStampLogin = "1900-01-01 00:00:00";
                         }
                         conn.Close();
                     }
@@ -124,9 +124,9 @@ namespace ImgReader
                     // Pulls every e-mail-like token out of the admin lines. Distinct below keeps
                     // each address once so the filter does not test the same one twice per line.
                     Regex rx = new Regex(@"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*", RegexOptions.IgnoreCase);
-                    MatchCollection matchString = rx.Matches(strAdminLogRows);
+                    MatchCollection matches = rx.Matches(strAdminLogRows);
                     List<string> strEmails = new List<string>();
-                    foreach (Match match in matchString)
+                    foreach (Match match in matches)
                     {
                         strEmails.Add(match.Value);
                     }
@@ -138,7 +138,7 @@ namespace ImgReader
                     // admin=true lines, so all activity of an address seen even once as admin is
                     // left out. The match is a plain substring test, so an address contained in a
                     // longer one also removes the longer one's lines.
-                    string[] uniques = lines.Where(item => !strEmails.Any(searchString => item.Contains(searchString))).ToArray();
+                    string[] nonAdminLines = lines.Where(item => !strEmails.Any(searchString => item.Contains(searchString))).ToArray();
 
                     StringBuilder stringBuilder = new StringBuilder();
                     stringBuilder.Append("DateTime,IP,HttpStatus,HttpMethod,URL,UserEmail,Role,Id,Browser,Application\n");
@@ -148,7 +148,7 @@ namespace ImgReader
 
                     // The progress bar counts filtered lines. Value is set before the increment,
                     // so it never reaches Maximum inside the loop.
-                    int progLength = uniques.Length;
+                    int progLength = nonAdminLines.Length;
                     progressBar1.Value = 0;
                     progressBar1.Minimum = 0;
                     progressBar1.Maximum = progLength;
@@ -156,7 +156,7 @@ namespace ImgReader
                     progressBar1.Step = 1;
                     progressBar1.Visible = true;
                     int cnt = 0;
-                    foreach (string item in uniques)
+                    foreach (string item in nonAdminLines)
                     {
                         progressBar1.Value = cnt;
                         cnt++;
@@ -186,7 +186,7 @@ namespace ImgReader
                                 // Entries with exactly that timestamp are skipped, so several hits
                                 // in the same second as the stored maximum can be lost across
                                 // runs.
-                                if (Convert.ToDateTime(allData[0]) > Convert.ToDateTime(lastTimesTamp))                                
+                                if (Convert.ToDateTime(allData[0]) > Convert.ToDateTime(lastTimeStamp))                                
                                 { 
                                     // Column order follows the table's column order, not the
                                     // log's: fields 1 to 9 come first and the timestamp (field 0)
@@ -217,15 +217,15 @@ namespace ImgReader
                                 // For example "2020-01-02 10:11:12:345" becomes "2020-01-02
                                 // 10:11:12". This lets Convert.ToDateTime parse it and keeps the
                                 // stored value at whole seconds.
-                                string[] changeTimestamp = secondTimeStamp.Split(':');
-                                if (changeTimestamp.Length == 4)
+                                string[] timeStampParts = secondTimeStamp.Split(':');
+                                if (timeStampParts.Length == 4)
                                 {
-                                    secondTimeStamp = changeTimestamp[0] + ":" + changeTimestamp[1] + ":" + changeTimestamp[2];
+                                    secondTimeStamp = timeStampParts[0] + ":" + timeStampParts[1] + ":" + timeStampParts[2];
                                 }
 
                                 // Compared with the latest AuditLogRawLogin timestamp, not the
                                 // AuditLogRaw one. The two tables keep separate high-water marks.
-                                if (Convert.ToDateTime(secondTimeStamp) > Convert.ToDateTime(lastTimesTampActivityLogRaw))
+                                if (Convert.ToDateTime(secondTimeStamp) > Convert.ToDateTime(lastTimeStampLogin))
                                 {
                                     strInsertQueryAudit.Append("INSERT INTO imgreporting.\"AuditLogRawLogin\" VALUES('" + EscapeSql(allData[1].Trim()) + "','" + EscapeSql(allData[2].Trim()) +
                                   "','" + EscapeSql(allData[3].Trim()) + "','" + EscapeSql(allData[4].Trim()) + "','" + EscapeSql(secondTimeStamp) + "');|");
