@@ -83,7 +83,6 @@ namespace ImgReader
                     "User Id={2};Password={3};Database={4};CommandTimeout=300;",
                     txtServer.Text, txtPort.Text, txtUser.Text, txtPassword.Text, txtDatabase.Text);
 
-                    StringBuilder strInsertQuery = new StringBuilder();
                     StringBuilder strInsertQueryAudit = new StringBuilder();
                     string fileText = File.ReadAllText(txtFileLocation.Text);
                     DataSet ds = new DataSet();
@@ -133,7 +132,7 @@ namespace ImgReader
 
                     strEmails = strEmails.Distinct().ToList();
 
-                    string[] lines = File.ReadAllLines(txtFileLocation.Text).ToArray();
+                    string[] lines = File.ReadAllLines(txtFileLocation.Text);
                     // Drops every log line that mentions any of those e-mails, not only the
                     // admin=true lines, so all activity of an address seen even once as admin is
                     // left out. The match is a plain substring test, so an address contained in a
@@ -148,10 +147,9 @@ namespace ImgReader
 
                     // The progress bar counts filtered lines. Value is set before the increment,
                     // so it never reaches Maximum inside the loop.
-                    int progLength = nonAdminLines.Length;
                     progressBar1.Value = 0;
                     progressBar1.Minimum = 0;
-                    progressBar1.Maximum = progLength;
+                    progressBar1.Maximum = nonAdminLines.Length;
 
                     progressBar1.Step = 1;
                     progressBar1.Visible = true;
@@ -266,7 +264,7 @@ namespace ImgReader
                             {
                                 conn.Open();
                                 var cmd = new NpgsqlCommand(st, conn);
-                                var r = cmd.ExecuteNonQuery();
+                                cmd.ExecuteNonQuery();
                                 conn.Close();
                             }
                         }
@@ -542,7 +540,6 @@ namespace ImgReader
                 Dictionary<string, List<string>> diMonthWiseData = new Dictionary<string, List<string>>();
                 Dictionary<string, List<string>> diUniqueMonthWiseData = new Dictionary<string, List<string>>();
                 DataTable dtDayData = ds.Tables[3];
-                DataTable dtDayData1 = ds.Tables[6];
                 DataTable dtDayDataUnique = ds.Tables[7];
 
                 // The dictionaries filled here and the data, ticks, data1 and ticks1 strings built
@@ -594,7 +591,6 @@ namespace ImgReader
                 StringBuilder ticks1 = new StringBuilder();
                 StringBuilder dataUnique = new StringBuilder();
                 StringBuilder ticksUnique = new StringBuilder();
-                List<string> strMonths = new List<string>();
 
                 data.Append("var data = [");
                 ticks.Append("var ticks = [");
@@ -1035,7 +1031,7 @@ console.log(dataAU);
 
                 strHTMLBuilder.Append("</body>");
                 strHTMLBuilder.Append("</html>");
-                for (int i = 0; i < 100; i++) progressBar1.PerformStep();
+                for (int i = 0; i < progressBar1.Maximum; i++) progressBar1.PerformStep();
                 // Written beside the CSVs, under the startup path, where ../Scripts and ../Content
                 // resolve.
                 File.WriteAllText(Application.StartupPath + "/Results/LogReport.html", strHTMLBuilder.ToString());
